@@ -248,6 +248,7 @@ namespace InfoPanel
         }
         //Create form in new thread and send a message "MetaTrader4_Internal_Message"
         //This is the installation of our form
+        [DllExport("Init_Info_Panel", CallingConvention = CallingConvention.StdCall)]
         static int Init_Info_Panel(IntPtr hWnd)
         {
             try
@@ -289,6 +290,7 @@ namespace InfoPanel
             return (0);
         }
         //Release form if Mql call it.
+        [DllExport("Release_Info_Panel", CallingConvention = CallingConvention.StdCall)]
         static int Release_Info_Panel(IntPtr hWnd)
         {
             WindowData data;
@@ -305,6 +307,7 @@ namespace InfoPanel
             }
             return (0);
         }
+        [DllExport("Set_Expert_name", CallingConvention = CallingConvention.StdCall)]
         static void Set_Expert_name(IntPtr hWnd, String text)
         {
             try
@@ -322,6 +325,7 @@ namespace InfoPanel
                 MessageBox.Show(e.ToString());
             }
         }
+        [DllExport("Set_License_Status", CallingConvention = CallingConvention.StdCall)]
         static void Set_License_Status(IntPtr hWnd, String status)
         {
             WindowData data;
@@ -330,6 +334,7 @@ namespace InfoPanel
                 if (data.form != null) data.form.set_license_status(status);
             }
         }
+        [DllExport("Set_Leverage", CallingConvention = CallingConvention.StdCall)]
         static void Set_Leverage(IntPtr hWnd, int leverage)
         {
             WindowData data;
@@ -338,6 +343,7 @@ namespace InfoPanel
                 if (data.form != null) data.form.set_account_leverage(leverage);
             }
         }
+        [DllExport("Set_Open_Lots", CallingConvention = CallingConvention.StdCall)]
         static void Set_Open_Lots(IntPtr hWnd, double volume)
         {
             WindowData data;
@@ -346,6 +352,7 @@ namespace InfoPanel
                 if (data.form != null) data.form.set_open_lots(volume);
             }
         }
+        [DllExport("Set_Account_Balance", CallingConvention = CallingConvention.StdCall)]
         static void Set_Account_Balance(IntPtr hWnd, double balance)
         {
             WindowData data;
@@ -354,6 +361,7 @@ namespace InfoPanel
                 if (data.form != null) data.form.set_account_balance(balance);
             }
         }
+        [DllExport("Set_Account_Number", CallingConvention = CallingConvention.StdCall)]
         static void Set_Account_Number(IntPtr hWnd, int account)
         {
             WindowData data;
