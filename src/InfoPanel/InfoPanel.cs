@@ -2,6 +2,7 @@ namespace InfoPanel
 {
     using RGiesecke.DllExport;
     using System;
+    using System.Collections.Concurrent;
     using System.Collections.Generic;
     using System.Drawing;
     using System.Runtime.InteropServices;
@@ -137,7 +138,7 @@ namespace InfoPanel
         /// <summary>
         /// The set_* methods are called from the terminal's thread, so each marshals the update
         /// onto the form's UI thread with BeginInvoke. The call returns without waiting, and it
-        /// needs the form's handle to already exist.
+        /// needs the form's handle, which exists once Init has returned.
         /// </summary>
         public void set_expert_name(string name)
         {
@@ -201,7 +202,7 @@ namespace InfoPanel
         private static IntPtr hwnd;
         private static GuestForm form = null;
         private static Thread thread = null;
-        private static Dictionary<IntPtr, WindowData> mapping = new Dictionary<IntPtr, WindowData>();
+        private static ConcurrentDictionary<IntPtr, WindowData> mapping = new ConcurrentDictionary<IntPtr, WindowData>();
         private static object locker = new object();
         public static Mutex mutex = new Mutex();
 
@@ -229,6 +230,9 @@ namespace InfoPanel
         //Show our form
         public static void RunForm()
         {
+            // This chart's hwnd and form, read before Init lets another chart overwrite the statics.
+            IntPtr hwnd = GUI.hwnd;
+            GuestForm form = GUI.form;
             // WS_CLIPCHILDREN is added to the chart window so its own painting does not draw over
             // the embedded panel.
             uint dwStyle = GetWindowLong(hwnd, GWL_STYLE);
@@ -254,7 +258,7 @@ namespace InfoPanel
             try
             {
                 // Holding the lock keeps the static hwnd and form fields from being overwritten by
-                // another chart before this chart's thread has started.
+                // another chart before this chart's thread has read them.
                 Monitor.Enter(locker);
                 Thread.Sleep(1000);
                 WindowData data;
@@ -273,8 +277,10 @@ namespace InfoPanel
                     };
                     form = data.form;
                     thread = data.thread;
-                    mapping.Add(hWnd, data);
+                    mapping.TryAdd(hWnd, data);
                     thread.Start();
+                    // The setters' BeginInvoke needs the form's handle, which RunForm creates.
+                    while (!form.IsHandleCreated && thread.IsAlive) Thread.Sleep(10);
                 }
                 Monitor.Exit(locker);
                 // Posted on every call, including repeat calls for an already-mapped window, and
@@ -303,7 +309,7 @@ namespace InfoPanel
                 if (data.thread != null) data.thread.Abort();
                 Thread.Sleep(1000);
                 data.form.Close();
-                mapping.Remove(hWnd);
+                mapping.TryRemove(hWnd, out data);
             }
             return (0);
         }

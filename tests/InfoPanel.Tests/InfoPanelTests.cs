@@ -142,8 +142,11 @@ namespace InfoPanel.Tests
         public void AccountFigures_AreShownAsFormatted()
         {
             Chart chart = Open();
-            GuestForm panel = Attach(chart);
+            // An expert may fill the panel in right after Init, in the same call of its own.
+            Assert.Equal(0, Call(chart, "Init_Info_Panel"));
             Call(chart, "Set_Account_Number", "123456");
+            GuestForm panel = null;
+            Assert.True(WaitFor(() => (panel = Panels(chart).SingleOrDefault()) != null));
             Call(chart, "Set_Account_Balance", "1234.5");
             Call(chart, "Set_Leverage", "100");
             Call(chart, "Set_Open_Lots", "0.3");
