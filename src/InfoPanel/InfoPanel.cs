@@ -3,7 +3,6 @@ namespace InfoPanel
     using RGiesecke.DllExport;
     using System;
     using System.Collections.Concurrent;
-    using System.Collections.Generic;
     using System.Drawing;
     using System.Runtime.InteropServices;
     using System.Threading;

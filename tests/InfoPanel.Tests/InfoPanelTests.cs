@@ -48,7 +48,7 @@ namespace InfoPanel.Tests
             GuestForm[] before = Panels(chart);
             GuestForm panel = null;
             Assert.Equal(0, Call(chart, "Init_Info_Panel"));
-            Assert.True(WaitFor(() => (panel = Panels(chart).Except(before).FirstOrDefault()) != null && panel.IsHandleCreated));
+            Assert.True(WaitFor(() => (panel = Panels(chart).Except(before).FirstOrDefault()) != null));
             panel.Invoke(new Action(() => { }));
             return panel;
         }
