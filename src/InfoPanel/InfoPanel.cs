@@ -155,13 +155,13 @@ namespace InfoPanel
         }
         public void set_account_number(int account)
         {
-           // Convert.ToString formats with the current culture. For example, a leverage of 100
-           // shows as "Leverage = 1:100".
            AccountNumber.BeginInvoke(new Action(() => AccountNumber.Text = "Account: " + Convert.ToString(account)));
         }
-        public void set_account_leverage(int account)
+        public void set_account_leverage(int leverage)
         {
-           AccountLeverage.BeginInvoke(new Action(() => AccountLeverage.Text = "Leverage = 1:" + Convert.ToString(account)));
+           // Convert.ToString formats with the current culture. For example, a leverage of 100
+           // shows as "Leverage = 1:100".
+           AccountLeverage.BeginInvoke(new Action(() => AccountLeverage.Text = "Leverage = 1:" + Convert.ToString(leverage)));
         }
         public void set_account_balance(double balance)
         {
