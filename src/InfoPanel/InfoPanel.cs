@@ -82,7 +82,7 @@ namespace InfoPanel
             AccountNumber.Font = defFont;
             AccountNumber.AutoSize = false;
             AccountNumber.Dock = DockStyle.Fill;
-            AccountNumber.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+            AccountNumber.TextAlign = ContentAlignment.MiddleCenter;
 
             AccountBalance = new Label();
             AccountBalance.Text = "";
@@ -247,7 +247,7 @@ namespace InfoPanel
             form.Show();
             // Application.Run starts this thread's message loop, which the form's BeginInvoke
             // calls depend on. The call blocks until the form closes or the thread is aborted.
-            System.Windows.Forms.Application.Run(form);
+            Application.Run(form);
         }
         //Create form in new thread and send a message "MetaTrader4_Internal_Message"
         //This is the installation of our form
